@@ -3,8 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using Galnelin.ActivosFijos.Logic.Base;
-using Galnelin.ActivosFijos.Logic.Depreciaciones;
-using Galnelin.ActivosFijos.Logic.Helpers;
+using Galnelin.ActivosFijos.Logic.Depreciacion;
 
 using Devart.Data.PostgreSql;
 using System.Data;

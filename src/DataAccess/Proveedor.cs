@@ -51,9 +51,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
         /// <param name="name">Nombre</param>
         public bool Load(string name)
         {
-            DataTable dt = GetAll(this.pscConnection, "lower(nombre) = lower('{0}')");
+            DataTable dt = GetAll(this.pscConnection, String.Format("lower(nombre) = lower('{0}')", (name ?? String.Empty).Replace("'", "''")));
             if (dt.Rows.Count > 0)
-                return this.Load(Convert.ToInt32(dt.Rows[0]["id"]));
+                return Convert.ToBoolean(new TransactionReturner().Run(this.pscConnection, dt.Rows[0]["codigoproveedor"], InnerLoad));
             else
                 return false;
         }
@@ -65,7 +65,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
         public override bool Load(int iId)
         {
             TransactionReturner transaction = new TransactionReturner();
-            Object o = transaction.Run(this.pscConnection, iId, InnerLoad);
+            Object o = transaction.Run(this.pscConnection, "AF" + iId.ToString().PadLeft(4, '0'), InnerLoad);
             if (o == null) return false;
             return Convert.ToBoolean(o);
         }
@@ -81,7 +81,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 										id,
 										nombre
 									FROM activos.proveedores
-									WHERE id = '{0}'", Convert.ToInt32(state)), this.pscConnection, trans).ExecuteReader();
+									WHERE id = '{0}'", state.ToString().Replace("'", "''")), this.pscConnection, trans).ExecuteReader();
             if (reader.Read())
             {
                 this.Id = reader.GetString(0);

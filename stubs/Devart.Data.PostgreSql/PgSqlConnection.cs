@@ -1,0 +1,130 @@
+// Stand-in for Devart.Data.PostgreSql.PgSqlConnection and PgSqlTransaction (Devart's provider is not
+// served by NuGet). Hands on to Npgsql. A transaction begun while one is open runs inside it and only the
+// outermost Commit commits; a server error ends the open transaction, as PostgreSQL aborts it.
+using System;
+using System.Data;
+using System.Data.Common;
+using Npgsql;
+
+namespace Devart.Data.PostgreSql
+{
+    public class PgSqlConnection : IDisposable
+    {
+        private int depth;
+        private int generation;
+
+        public PgSqlConnection(string connectionString)
+        {
+            Inner = new NpgsqlConnection(connectionString);
+        }
+
+        internal NpgsqlConnection Inner { get; }
+        internal NpgsqlTransaction CurrentTransaction { get; private set; }
+        internal NpgsqlDataReader OpenReader { get; set; }
+
+        public ConnectionState State
+        {
+            get { return Inner.State; }
+        }
+
+        public void Open()
+        {
+            Inner.Open();
+        }
+
+        public void Close()
+        {
+            ReleaseReader();
+            if (CurrentTransaction != null)
+                EndTransaction(false);
+            Inner.Close();
+        }
+
+        public void Dispose()
+        {
+            Close();
+            Inner.Dispose();
+        }
+
+        public PgSqlTransaction BeginTransaction()
+        {
+            if (Inner.State != ConnectionState.Open)
+                Inner.Open();
+            ReleaseReader();
+            if (depth == 0)
+                CurrentTransaction = Inner.BeginTransaction();
+            depth++;
+            return new PgSqlTransaction(this, generation);
+        }
+
+        internal void Commit(int transactionGeneration)
+        {
+            if (transactionGeneration != generation || depth == 0)
+                return;
+            depth--;
+            if (depth == 0)
+            {
+                ReleaseReader();
+                EndTransaction(true);
+            }
+        }
+
+        internal void ServerError()
+        {
+            if (CurrentTransaction != null)
+                EndTransaction(false);
+        }
+
+        /// <summary>Npgsql runs one reader at a time: a reader left open is closed before the next command.</summary>
+        internal void ReleaseReader()
+        {
+            if (OpenReader != null && !OpenReader.IsClosed)
+                OpenReader.Close();
+            OpenReader = null;
+        }
+
+        private void EndTransaction(bool commit)
+        {
+            NpgsqlTransaction transaction = CurrentTransaction;
+            CurrentTransaction = null;
+            depth = 0;
+            generation++;
+            ReleaseReader();
+            if (commit)
+                transaction.Commit();
+            else
+                transaction.Rollback();
+        }
+    }
+
+    public class PgSqlTransaction
+    {
+        private readonly PgSqlConnection connection;
+        private readonly int generation;
+
+        internal PgSqlTransaction(PgSqlConnection connection, int generation)
+        {
+            this.connection = connection;
+            this.generation = generation;
+        }
+
+        public void Commit()
+        {
+            try
+            {
+                connection.Commit(generation);
+            }
+            catch (PostgresException ex)
+            {
+                throw new PgSqlException(ex.Message, ex);
+            }
+        }
+    }
+
+    public class PgSqlException : DbException
+    {
+        public PgSqlException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+}
