@@ -41,7 +41,7 @@ CREATE TABLE public.b_cheques (
     codigobanco integer NOT NULL,
     numerocuenta text NOT NULL,
     numerodocumento text NOT NULL,
-    fecha date NOT NULL,
+    fecha timestamp NOT NULL,
     beneficiario text NOT NULL,
     monto numeric NOT NULL,
     PRIMARY KEY (codigobanco, numerocuenta, numerodocumento)
@@ -78,7 +78,7 @@ CREATE TABLE contabilidad.partida (
     numeropartida serial PRIMARY KEY,
     concepto text NOT NULL,
     tipo_partida text NOT NULL,
-    fecha date NOT NULL,
+    fecha timestamp NOT NULL,
     sucursal text
 );
 

@@ -88,7 +88,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
             TransactionReturner r = new TransactionReturner();
             object result = r.Run(pscConnection, sql, InnerLoadByCode);
 
-            if (result == null) return false;
+            if (result == null || result is bool) return false;
             
             r = new TransactionReturner();
             result = r.Run(pscConnection, result, InnerLoad);
@@ -344,6 +344,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
                 foreach (ActivoCompra compra in ActivoCompra)
                 {
+                    compra.ActivoId = Id;
                     if (!(bool)compra.InnerPersist(cn, trans, null))
                         return false;
                 }

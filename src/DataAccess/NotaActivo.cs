@@ -122,7 +122,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 		{
 			PgSqlDataReader reader = new PgSqlCommand(String.Format(@"SELECT 
 										id,
-										idActivo,
+										activo_id,
 										nota,
 										fecha
 									FROM activos.notas

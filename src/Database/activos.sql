@@ -208,7 +208,7 @@ CREATE TABLE activos.depreciaciones_contabilidad (
 
 CREATE TABLE activos.depreciacion_batch (
     id serial PRIMARY KEY,
-    fecha date NOT NULL,
+    fecha timestamp NOT NULL,
     descripcion text NOT NULL,
     tipo text NOT NULL,
     usuario text NOT NULL,
@@ -276,7 +276,7 @@ CREATE TABLE activos.transferencias_detalles (
 
 CREATE TABLE activos.toma_inventarios (
     id integer PRIMARY KEY,
-    fecha date NOT NULL,
+    fecha timestamp NOT NULL,
     clase_id integer NOT NULL,
     sucursal text NOT NULL,
     departamento_id integer NOT NULL,
@@ -295,3 +295,43 @@ CREATE TABLE activos.toma_inventario_detalles (
     encontrado boolean NOT NULL,
     encontrado_con_handheld boolean NOT NULL DEFAULT false
 );
+
+-- A value converted from one currency to another with the rates of contabilidad.monedas.
+CREATE FUNCTION activos.sp_cambio(moneda_origen integer, moneda_destino integer, valor numeric)
+RETURNS numeric LANGUAGE sql STABLE AS $$
+    SELECT CASE WHEN moneda_origen = moneda_destino THEN valor
+                ELSE round(valor * (SELECT tasa_cambio FROM contabilidad.monedas WHERE codigomoneda = moneda_origen)
+                                 / (SELECT tasa_cambio FROM contabilidad.monedas WHERE codigomoneda = moneda_destino), 2)
+           END
+$$;
+
+-- Straight-line schedule: (valor - acumulada - residual) / meses a month, for meses months from fecha.
+CREATE FUNCTION activos.sp_depreciacion_lineal(valor numeric, meses integer, acumulada numeric, residual numeric, fecha date)
+RETURNS TABLE (numero integer, fecha timestamp, valor numeric) LANGUAGE sql STABLE AS $$
+    SELECT n, sp_depreciacion_lineal.fecha + (n - 1) * interval '1 month',
+           (sp_depreciacion_lineal.valor - acumulada - residual) / meses
+    FROM generate_series(1, meses) AS n
+$$;
+
+-- The same schedule stored for an asset in depreciaciones_estimadas under a new token, which it returns.
+CREATE FUNCTION activos.sp_depreciacion_lineal(activo_id integer, valor numeric, meses integer, acumulada numeric, residual numeric, fecha date)
+RETURNS TABLE (token integer) LANGUAGE plpgsql AS $$
+DECLARE
+    nuevo integer := nextval('activos.depreciacion_token_id');
+BEGIN
+    INSERT INTO activos.depreciaciones_estimadas (fecha, activo_id, valor, numero, token_id)
+    SELECT s.fecha, sp_depreciacion_lineal.activo_id, s.valor, s.numero, nuevo
+    FROM activos.sp_depreciacion_lineal(valor, meses, acumulada, residual, fecha) s;
+    RETURN QUERY SELECT nuevo;
+END
+$$;
+
+CREATE FUNCTION activos.sp_get_depreciacion_estimada_token(token integer)
+RETURNS SETOF activos.depreciaciones_estimadas LANGUAGE sql STABLE AS $$
+    SELECT * FROM activos.depreciaciones_estimadas WHERE token_id = token ORDER BY numero
+$$;
+
+CREATE FUNCTION activos.sp_get_depreciacion_estimada_activo(activo integer)
+RETURNS SETOF activos.depreciaciones_estimadas LANGUAGE sql STABLE AS $$
+    SELECT * FROM activos.depreciaciones_estimadas WHERE activo_id = activo ORDER BY numero
+$$;
