@@ -335,3 +335,184 @@ CREATE FUNCTION activos.sp_get_depreciacion_estimada_activo(activo integer)
 RETURNS SETOF activos.depreciaciones_estimadas LANGUAGE sql STABLE AS $$
     SELECT * FROM activos.depreciaciones_estimadas WHERE activo_id = activo ORDER BY numero
 $$;
+
+-- One line of a contabilidad.partida, with its amounts in every currency of contabilidad.monedas.
+CREATE FUNCTION activos.sp_partida_linea(p_partida integer, p_cuenta text, p_sucursal text, p_depto integer,
+                                         p_moneda integer, p_debe numeric, p_haber numeric)
+RETURNS void LANGUAGE plpgsql AS $$
+DECLARE
+    v_transaccion integer;
+BEGIN
+    INSERT INTO contabilidad.partidadetalle (numeropartida, codigocuenta, sucursal, depto)
+    VALUES (p_partida, p_cuenta, p_sucursal, p_depto)
+    RETURNING transaccion INTO v_transaccion;
+    INSERT INTO contabilidad.partidadetallesegunmoneda (transaccion, codigomoneda, debe, haber)
+    SELECT v_transaccion, codigomoneda, activos.sp_cambio(p_moneda, codigomoneda, p_debe), activos.sp_cambio(p_moneda, codigomoneda, p_haber)
+    FROM contabilidad.monedas;
+END
+$$;
+
+-- A depreciation batch with its accounting batch and partida; returns the batch id.
+CREATE FUNCTION activos.sp_crear_batch(p_fecha date, p_descripcion text, p_tipo text, p_usuario text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE
+    v_partida integer;
+    v_contabilidad integer;
+    v_batch integer;
+BEGIN
+    INSERT INTO contabilidad.partida (concepto, tipo_partida, fecha)
+    VALUES (p_descripcion, 'Depreciacion', p_fecha)
+    RETURNING numeropartida INTO v_partida;
+    INSERT INTO activos.depreciaciones_contabilidad_batch (numero_partida) VALUES (v_partida)
+    RETURNING id INTO v_contabilidad;
+    INSERT INTO activos.depreciacion_batch (fecha, descripcion, tipo, usuario, contabilidad_batch_id)
+    VALUES (p_fecha, p_descripcion, p_tipo, p_usuario, v_contabilidad)
+    RETURNING id INTO v_batch;
+    RETURN v_batch;
+END
+$$;
+
+-- Books in a batch one asset's depreciation for the month of p_mes: the month's estimated amount times
+-- p_factor, less what earlier batches booked for that asset and month, on the asset's current department,
+-- location and branch, debiting its class's depreciation account and crediting the accumulated one.
+-- Returns the amount booked.
+CREATE FUNCTION activos.sp_depreciar_activo(p_batch integer, p_activo integer, p_mes date, p_factor numeric)
+RETURNS numeric LANGUAGE plpgsql AS $$
+DECLARE
+    v_estimada activos.depreciaciones_estimadas%ROWTYPE;
+    v_activo activos.inventario%ROWTYPE;
+    v_clase activos.clases%ROWTYPE;
+    v_contabilidad integer;
+    v_partida integer;
+    v_monto numeric;
+BEGIN
+    SELECT * INTO v_estimada FROM activos.depreciaciones_estimadas
+    WHERE activo_id = p_activo AND date_trunc('month', fecha) = date_trunc('month', p_mes)
+    ORDER BY id DESC LIMIT 1;
+    IF NOT FOUND THEN
+        RETURN 0;
+    END IF;
+    v_monto := round(v_estimada.valor * p_factor, 2)
+        - (SELECT COALESCE(sum(valor), 0) FROM activos.depreciaciones WHERE activo_id = p_activo AND numero = v_estimada.numero);
+    IF v_monto <= 0 THEN
+        RETURN 0;
+    END IF;
+
+    SELECT * INTO v_activo FROM activos.inventario WHERE id = p_activo FOR UPDATE;
+    SELECT * INTO v_clase FROM activos.clases WHERE id = v_activo.clase_id;
+    SELECT b.contabilidad_batch_id, cb.numero_partida INTO v_contabilidad, v_partida
+    FROM activos.depreciacion_batch b JOIN activos.depreciaciones_contabilidad_batch cb ON cb.id = b.contabilidad_batch_id
+    WHERE b.id = p_batch;
+
+    INSERT INTO activos.depreciaciones (batch_id, activo_id, numero, valor, depreciacion_acumulada, valor_libros,
+                                        departamento_id, ubicacion_id, sucursal)
+    VALUES (p_batch, p_activo, v_estimada.numero, v_monto,
+            v_activo.depreciacion_acum_anios + v_activo.depreciacion_acum_meses + v_monto, v_activo.valor_libros - v_monto,
+            v_activo.departamento_id, v_activo.ubicacion_id, v_activo.sucursal);
+    UPDATE activos.inventario
+    SET depreciacion_acum_meses = depreciacion_acum_meses + v_monto, valor_libros = valor_libros - v_monto,
+        depreciacion_mes = v_estimada.valor
+    WHERE id = p_activo;
+
+    INSERT INTO activos.depreciaciones_contabilidad (batch_id, activo_id, cuenta, sucursal, departamento_id, debe, haber)
+    VALUES (v_contabilidad, p_activo, v_clase.cuenta_depreciacion, v_activo.sucursal, v_activo.departamento_id, v_monto, 0),
+           (v_contabilidad, p_activo, v_clase.cuenta_depreciacion_acumulada, v_activo.sucursal, v_activo.departamento_id, 0, v_monto);
+    PERFORM activos.sp_partida_linea(v_partida, v_clase.cuenta_depreciacion, v_activo.sucursal, v_activo.departamento_id,
+                                     v_activo.moneda_id, v_monto, 0);
+    PERFORM activos.sp_partida_linea(v_partida, v_clase.cuenta_depreciacion_acumulada, v_activo.sucursal, v_activo.departamento_id,
+                                     v_activo.moneda_id, 0, v_monto);
+    RETURN v_monto;
+END
+$$;
+
+-- The month's depreciation of every active, depreciable asset, in one batch of tipo 'Mensual', logged in
+-- depreciaciones_log. Returns the batch id.
+CREATE FUNCTION activos.sp_generar_depreciacion_mensual(p_mes integer, p_anio integer, p_usuario text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE
+    v_fecha date := make_date(p_anio, p_mes, 1);
+    v_batch integer;
+    v_id integer;
+    v_activos integer := 0;
+    v_log text;
+BEGIN
+    v_batch := activos.sp_crear_batch(v_fecha, format('Depreciacion mensual %s/%s', p_mes, p_anio), 'Mensual', p_usuario);
+    FOR v_id IN SELECT id FROM activos.inventario WHERE estado = 'Activo' AND depreciable ORDER BY id LOOP
+        IF activos.sp_depreciar_activo(v_batch, v_id, v_fecha, 1) > 0 THEN
+            v_activos := v_activos + 1;
+        END IF;
+    END LOOP;
+    v_log := format('Lote %s: %s activos depreciados, generado por %s el %s', v_batch, v_activos, p_usuario,
+                    to_char(now(), 'DD/MM/YYYY HH24:MI'));
+    INSERT INTO activos.depreciaciones_log (mes, anio, descripcion) VALUES (p_mes, p_anio, v_log)
+    ON CONFLICT ON CONSTRAINT depreciaciones_log_pkey
+    DO UPDATE SET descripcion = activos.depreciaciones_log.descripcion || E'\n' || v_log;
+    RETURN v_batch;
+END
+$$;
+
+-- The same for each month from p_desde to p_hasta, in one batch of tipo p_tipo, for one asset or, when
+-- p_activo is NULL, for all. Returns the batch id.
+CREATE FUNCTION activos.sp_generar_depreciacion_fechas(p_activo integer, p_desde date, p_hasta date, p_tipo text, p_usuario text)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE
+    v_batch integer;
+    v_mes date;
+    v_id integer;
+BEGIN
+    v_batch := activos.sp_crear_batch(p_hasta, format('Depreciacion del %s al %s', to_char(p_desde, 'DD/MM/YYYY'),
+                                      to_char(p_hasta, 'DD/MM/YYYY')), p_tipo, p_usuario);
+    FOR v_mes IN SELECT generate_series(date_trunc('month', p_desde), p_hasta, interval '1 month')::date LOOP
+        FOR v_id IN SELECT id FROM activos.inventario
+                    WHERE (p_activo IS NULL OR id = p_activo) AND estado = 'Activo' AND depreciable ORDER BY id LOOP
+            PERFORM activos.sp_depreciar_activo(v_batch, v_id, v_mes, 1);
+        END LOOP;
+    END LOOP;
+    RETURN v_batch;
+END
+$$;
+
+-- One asset's depreciation for a month up to the day of p_fecha, in a batch of tipo p_tipo
+-- ('Transferencia' or 'Egreso'); a transfer's line of that asset records the accounting batch.
+-- Returns the batch id.
+CREATE FUNCTION activos.sp_generar_depreciacion_fecha(p_activo integer, p_mes integer, p_anio integer, p_fecha date,
+                                                      p_tipo text, p_usuario text, p_documento integer)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE
+    v_inicio date := make_date(p_anio, p_mes, 1);
+    v_dias numeric := extract(day from v_inicio + interval '1 month' - interval '1 day');
+    v_batch integer;
+BEGIN
+    v_batch := activos.sp_crear_batch(p_fecha, format('Depreciacion por %s al %s', p_tipo, to_char(p_fecha, 'DD/MM/YYYY')),
+                                      p_tipo, p_usuario);
+    IF (SELECT depreciable FROM activos.inventario WHERE id = p_activo) THEN
+        PERFORM activos.sp_depreciar_activo(v_batch, p_activo, v_inicio, extract(day from p_fecha) / v_dias);
+    END IF;
+    IF p_tipo = 'Transferencia' THEN
+        UPDATE activos.transferencias_detalles
+        SET contabilidad_batch_id = (SELECT contabilidad_batch_id FROM activos.depreciacion_batch WHERE id = v_batch)
+        WHERE transferencia_id = p_documento AND activo_id = p_activo;
+    END IF;
+    RETURN v_batch;
+END
+$$;
+
+-- The rows the depreciation batches booked, with the batch's date and type and the asset's code and description.
+CREATE VIEW activos.vw_depreciacion_generada AS
+    SELECT d.batch_id, b.fecha, b.tipo, d.activo_id, i.codigo, i.descripcion, d.numero, d.valor,
+           d.depreciacion_acumulada, d.valor_libros, d.departamento_id, d.ubicacion_id, d.sucursal
+    FROM activos.depreciaciones d
+         JOIN activos.depreciacion_batch b ON b.id = d.batch_id
+         JOIN activos.inventario i ON i.id = d.activo_id;
+
+CREATE FUNCTION activos.sp_get_depreciacion_generada_batch(p_batch integer)
+RETURNS SETOF activos.vw_depreciacion_generada LANGUAGE sql STABLE AS $$
+    SELECT * FROM activos.vw_depreciacion_generada WHERE batch_id = p_batch ORDER BY codigo, numero
+$$;
+
+CREATE FUNCTION activos.sp_get_depreciacion_generada_fecha(p_mes integer, p_anio integer)
+RETURNS SETOF activos.vw_depreciacion_generada LANGUAGE sql STABLE AS $$
+    SELECT * FROM activos.vw_depreciacion_generada
+    WHERE extract(month FROM fecha) = p_mes AND extract(year FROM fecha) = p_anio
+    ORDER BY batch_id, codigo, numero
+$$;
