@@ -516,3 +516,31 @@ RETURNS SETOF activos.vw_depreciacion_generada LANGUAGE sql STABLE AS $$
     WHERE extract(month FROM fecha) = p_mes AND extract(year FROM fecha) = p_anio
     ORDER BY batch_id, codigo, numero
 $$;
+
+-- The accounting entry of an egress: debits the egress type's cuenta_debe with the asset's accumulated
+-- depreciation and cuenta_debe1 with its book value, credits cuenta_haber with its acquisition value.
+-- Stores the partida number in the egress and returns it.
+CREATE FUNCTION activos.sp_generar_contabilidad_egreso(p_egreso integer)
+RETURNS integer LANGUAGE plpgsql AS $$
+DECLARE
+    v_egreso activos.egresos%ROWTYPE;
+    v_activo activos.inventario%ROWTYPE;
+    v_tipo activos.tipos_egresos%ROWTYPE;
+    v_partida integer;
+BEGIN
+    SELECT * INTO v_egreso FROM activos.egresos WHERE id = p_egreso;
+    SELECT * INTO v_activo FROM activos.inventario WHERE id = v_egreso.activo_id;
+    SELECT * INTO v_tipo FROM activos.tipos_egresos WHERE id = v_egreso.tipo_egreso_id;
+    INSERT INTO contabilidad.partida (concepto, tipo_partida, fecha, sucursal)
+    VALUES (format('Egreso %s del activo %s', v_egreso.codigo, v_activo.codigo), 'Egreso', v_egreso.fecha, v_activo.sucursal)
+    RETURNING numeropartida INTO v_partida;
+    PERFORM activos.sp_partida_linea(v_partida, v_tipo.cuenta_debe, v_activo.sucursal, v_activo.departamento_id, v_activo.moneda_id,
+                                     v_activo.depreciacion_acum_anios + v_activo.depreciacion_acum_meses, 0);
+    PERFORM activos.sp_partida_linea(v_partida, v_tipo.cuenta_debe1, v_activo.sucursal, v_activo.departamento_id, v_activo.moneda_id,
+                                     v_activo.valor_libros, 0);
+    PERFORM activos.sp_partida_linea(v_partida, v_tipo.cuenta_haber, v_activo.sucursal, v_activo.departamento_id, v_activo.moneda_id,
+                                     0, v_activo.valor_adquisicion);
+    UPDATE activos.egresos SET partida_egreso = v_partida WHERE id = p_egreso;
+    RETURN v_partida;
+END
+$$;

@@ -102,6 +102,7 @@ namespace Galnelin.ActivosFijos.Logic.Process
         public void GenerarDepreciacion(PgSqlConnection cn, PgSqlTransaction trans)
         {
            var t = new PgSqlCommand(String.Format("SELECT * FROM activos.sp_generar_depreciacion_fecha({0}, {1}, {2}, TO_DATE('{3}', 'MM/DD/YYYY'), '{4}', '{5}', {6})", IdActivo, Fecha.Month, Fecha.Year, Fecha.ToString("MM/dd/yyyy"), "Egreso", this.user, Id), cn, trans);
+           t.ExecuteScalar();
         }
 
         private static bool ValidateActivo(Activo activo)

@@ -143,6 +143,15 @@ namespace Galnelin.ActivosFijos.Logic.Process
                     Id = GetNextId("activos.transferencia_detalle_id");
                     break;
                 case OperacionSql.Update:
+                    sql = @"UPDATE activos.transferencias_detalles SET
+							transferencia_id = :transferencia_id,
+							activo_id = :activo_id,
+							ubicacion_id = :ubicacion_id,
+							asignado_a = :asignado_a,
+							responsable = :responsable,
+							departamento_id = :departamento_id,
+                            depreciacion_batch_id = :depreciacion_batch_id
+					WHERE id = :id";
                     break;
             }
 
@@ -152,6 +161,12 @@ namespace Galnelin.ActivosFijos.Logic.Process
             PgSqlCommand cmd = new PgSqlCommand(sql, cn, trans);
             cmd.Parameters.AddWithValue("asignado_a", AsignadoA ?? "");
             cmd.Parameters.AddWithValue("responsable", Responsable ?? "");
+            cmd.Parameters.AddWithValue("id", Id);
+            cmd.Parameters.AddWithValue("transferencia_id", IdTransferencia);
+            cmd.Parameters.AddWithValue("activo_id", IdActivo);
+            cmd.Parameters.AddWithValue("ubicacion_id", IdUbicacion);
+            cmd.Parameters.AddWithValue("departamento_id", IdDepartamento);
+            cmd.Parameters.AddWithValue("depreciacion_batch_id", BatchId);
             int result = cmd.ExecuteNonQuery();
             return result > 0;
 
@@ -226,8 +241,11 @@ namespace Galnelin.ActivosFijos.Logic.Process
 
         private static object InnerGetAll(PgSqlConnection cn, PgSqlTransaction trans, Object state)
         {
-
-            return null;
+            PgSqlDataAdapter da = new PgSqlDataAdapter(String.Format("SELECT * FROM activos.transferencias_detalles {0} ORDER BY id",
+                            state.ToString() == "" ? "" : "WHERE " + state.ToString()), cn);
+            DataTable dt = new DataTable();
+            da.Fill(dt);
+            return dt;
         }
 
     }
