@@ -58,7 +58,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 Id = dr.GetInt32(0);
                 TomaInventarioId = dr.GetInt32(1);
                 ActivoId = dr.GetInt32(2);
-                EstadoId = dr.GetInt32(3);
+                EstadoId = dr.IsDBNull(3) ? 0 : dr.GetInt32(3);
                 Observaciones = dr.GetString(4);
                 Encontrado = dr.GetBoolean(5);
 
