@@ -44,6 +44,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
         public static DataTable GetAll(PgSqlConnection cn, string where)
         {
             _moneda = "1";
+            Fields = new List<ReportField>();
 
             TransactionReturner runner = new TransactionReturner();
             return runner.Run(cn, where, new TransactionReturner.RunTransaction(InnerGetAll)) as DataTable;

@@ -65,7 +65,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
                         public.localidades sucd on (ud.sucursal = sucd.sucursal) inner join
                         planilla.empleados ed on (trim(tr.responsable) = trim(ed.codigoempleado)) 
                     {0}
-                    ORDER BY i.codigo", state.ToString() != "" ? " WHERE " + state : "", "1"), cn);
+                    ORDER BY i.codigo", state.ToString() != "" ? " WHERE " + state : "", (_moneda ?? "").Replace("'", "''")), cn);
             var dtReturn = new DataTable();
             da.Fill(dtReturn);
             return dtReturn;
