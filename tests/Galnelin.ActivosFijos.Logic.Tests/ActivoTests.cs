@@ -84,6 +84,25 @@ namespace Galnelin.ActivosFijos.Logic.Tests
         }
 
         [Fact]
+        public void UpdateRebuildsTheEstimatedTableUntilDepreciationIsBooked()
+        {
+            var cn = Connect();
+            var datos = new Datos(cn);
+            Activo activo = datos.Activo(1, 1200, new DateTime(2045, 1, 10));
+            activo.MesesDepreciables = 5;
+            activo.Campos = new List<ActivoCampo>();
+            activo.OperacionSql = OperacionSql.Update;
+            Assert.True(activo.Persist());
+            Assert.Equal(new[] { 200m, 200m, 200m, 200m, 200m }, datos.Metodo.GetDepreciacionByActivo(activo.Id).AsEnumerable().Select(r => Convert.ToDecimal(r["valor"])));
+
+            new GenerarDepreciacion(cn, "contador").Execute(1, 2045);
+            activo.Load(activo.Id);
+            activo.MesesDepreciables = 2;
+            Assert.True(activo.Persist());
+            Assert.Equal(5, datos.Metodo.GetDepreciacionByActivo(activo.Id).Rows.Count);
+        }
+
+        [Fact]
         public void ActivoCompraCrud()
         {
             var cn = Connect();

@@ -51,6 +51,29 @@ namespace Galnelin.ActivosFijos.Logic.Tests
         }
 
         [Fact]
+        public void MonthlyGenerationSkipsInactiveAndNonDepreciableAssets()
+        {
+            var cn = Connect();
+            var datos = new Datos(cn);
+            Activo activo = datos.Activo(1, 1200, new DateTime(2046, 1, 10));
+            Activo baja = datos.Activo(2, 1200, new DateTime(2046, 1, 10));
+            Activo terreno = datos.Activo(3, 1200, new DateTime(2046, 1, 10));
+            baja.Estado = "Vendido";
+            terreno.Depreciable = false;
+            foreach (Activo cambio in new[] { baja, terreno })
+            {
+                cambio.OperacionSql = OperacionSql.Update;
+                cambio.Persist();
+            }
+
+            var generar = new GenerarDepreciacion(cn, "contador");
+            generar.Execute(1, 2046);
+            Assert.Equal(new[] { 100m }, Valores(generar.LoadDepreciacion(), activo, baja, terreno));
+            generar.Execute(datos.Codigo(3), new DateTime(2046, 2, 1), new DateTime(2046, 2, 28));
+            Assert.Empty(generar.LoadDepreciacion().Rows);
+        }
+
+        [Fact]
         public void DateRangeGenerationForOneAssetOrAll()
         {
             var cn = Connect();
