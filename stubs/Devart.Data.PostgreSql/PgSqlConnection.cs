@@ -8,7 +8,7 @@ using Npgsql;
 
 namespace Devart.Data.PostgreSql
 {
-    public class PgSqlConnection : IDisposable
+    public class PgSqlConnection
     {
         private int depth;
         private int generation;
@@ -38,12 +38,6 @@ namespace Devart.Data.PostgreSql
             if (CurrentTransaction != null)
                 EndTransaction(false);
             Inner.Close();
-        }
-
-        public void Dispose()
-        {
-            Close();
-            Inner.Dispose();
         }
 
         public PgSqlTransaction BeginTransaction()
