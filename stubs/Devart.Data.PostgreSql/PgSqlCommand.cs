@@ -65,7 +65,7 @@ namespace Devart.Data.PostgreSql
             }
             catch (PostgresException ex)
             {
-                Connection.ServerError();
+                Connection.RollBackOpenTransaction();
                 throw new PgSqlException(ex.Message, ex);
             }
         }

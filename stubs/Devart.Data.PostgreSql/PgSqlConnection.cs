@@ -35,8 +35,7 @@ namespace Devart.Data.PostgreSql
         public void Close()
         {
             ReleaseReader();
-            if (CurrentTransaction != null)
-                EndTransaction(false);
+            RollBackOpenTransaction();
             Inner.Close();
         }
 
@@ -57,13 +56,11 @@ namespace Devart.Data.PostgreSql
                 return;
             depth--;
             if (depth == 0)
-            {
-                ReleaseReader();
                 EndTransaction(true);
-            }
         }
 
-        internal void ServerError()
+        /// <summary>Ends the open transaction, if any, undoing its work: on a server error and on Close.</summary>
+        internal void RollBackOpenTransaction()
         {
             if (CurrentTransaction != null)
                 EndTransaction(false);
