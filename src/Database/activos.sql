@@ -305,11 +305,12 @@ RETURNS numeric LANGUAGE sql STABLE AS $$
            END
 $$;
 
--- Straight-line schedule: (valor - acumulada - residual) / meses a month, for meses months from fecha.
+-- Straight-line schedule: (valor - acumulada - residual) / meses a month, for meses months from fecha;
+-- no rows when meses is 0.
 CREATE FUNCTION activos.sp_depreciacion_lineal(valor numeric, meses integer, acumulada numeric, residual numeric, fecha date)
 RETURNS TABLE (numero integer, fecha timestamp, valor numeric) LANGUAGE sql STABLE AS $$
     SELECT n, sp_depreciacion_lineal.fecha + (n - 1) * interval '1 month',
-           (sp_depreciacion_lineal.valor - acumulada - residual) / meses
+           (sp_depreciacion_lineal.valor - acumulada - residual) / NULLIF(meses, 0)
     FROM generate_series(1, meses) AS n
 $$;
 
@@ -374,8 +375,10 @@ $$;
 
 -- Books in a batch one asset's depreciation for the month of p_mes: the month's estimated amount times
 -- p_factor, less what earlier batches booked for that asset and month, on the asset's current department,
--- location and branch, debiting its class's depreciation account and crediting the accumulated one.
--- Returns the amount booked.
+-- location and branch, debiting its class's depreciation account and crediting the accumulated one. A full
+-- month that is the schedule's last books what is left down to the residual value. depreciaciones holds
+-- its amounts in currency 1, the accounting and the asset in the asset's currency.
+-- Returns the amount booked, in the asset's currency.
 CREATE FUNCTION activos.sp_depreciar_activo(p_batch integer, p_activo integer, p_mes date, p_factor numeric)
 RETURNS numeric LANGUAGE plpgsql AS $$
 DECLARE
@@ -392,13 +395,18 @@ BEGIN
     IF NOT FOUND THEN
         RETURN 0;
     END IF;
+    SELECT * INTO v_activo FROM activos.inventario WHERE id = p_activo FOR UPDATE;
     v_monto := round(v_estimada.valor * p_factor, 2)
-        - (SELECT COALESCE(sum(valor), 0) FROM activos.depreciaciones WHERE activo_id = p_activo AND numero = v_estimada.numero);
+        - activos.sp_cambio(1, v_activo.moneda_id, (SELECT COALESCE(sum(valor), 0) FROM activos.depreciaciones
+                                                    WHERE activo_id = p_activo AND numero = v_estimada.numero));
+    IF p_factor = 1 AND v_estimada.numero = (SELECT max(numero) FROM activos.depreciaciones_estimadas
+                                             WHERE token_id = v_estimada.token_id) THEN
+        v_monto := v_activo.valor_libros - v_activo.valor_residual;
+    END IF;
     IF v_monto <= 0 THEN
         RETURN 0;
     END IF;
 
-    SELECT * INTO v_activo FROM activos.inventario WHERE id = p_activo FOR UPDATE;
     SELECT * INTO v_clase FROM activos.clases WHERE id = v_activo.clase_id;
     SELECT b.contabilidad_batch_id, cb.numero_partida INTO v_contabilidad, v_partida
     FROM activos.depreciacion_batch b JOIN activos.depreciaciones_contabilidad_batch cb ON cb.id = b.contabilidad_batch_id
@@ -406,8 +414,9 @@ BEGIN
 
     INSERT INTO activos.depreciaciones (batch_id, activo_id, numero, valor, depreciacion_acumulada, valor_libros,
                                         departamento_id, ubicacion_id, sucursal)
-    VALUES (p_batch, p_activo, v_estimada.numero, v_monto,
-            v_activo.depreciacion_acum_anios + v_activo.depreciacion_acum_meses + v_monto, v_activo.valor_libros - v_monto,
+    VALUES (p_batch, p_activo, v_estimada.numero, activos.sp_cambio(v_activo.moneda_id, 1, v_monto),
+            activos.sp_cambio(v_activo.moneda_id, 1, v_activo.depreciacion_acum_anios + v_activo.depreciacion_acum_meses + v_monto),
+            activos.sp_cambio(v_activo.moneda_id, 1, v_activo.valor_libros - v_monto),
             v_activo.departamento_id, v_activo.ubicacion_id, v_activo.sucursal);
     UPDATE activos.inventario
     SET depreciacion_acum_meses = depreciacion_acum_meses + v_monto, valor_libros = valor_libros - v_monto,
@@ -451,8 +460,8 @@ BEGIN
 END
 $$;
 
--- The same for each month from p_desde to p_hasta, in one batch of tipo p_tipo, for one asset or, when
--- p_activo is NULL, for all. Returns the batch id.
+-- The same for each month from p_desde to p_hasta, each month in its own batch of tipo p_tipo dated the
+-- month's first day, for one asset or, when p_activo is NULL, for all. Returns the last batch id.
 CREATE FUNCTION activos.sp_generar_depreciacion_fechas(p_activo integer, p_desde date, p_hasta date, p_tipo text, p_usuario text)
 RETURNS integer LANGUAGE plpgsql AS $$
 DECLARE
@@ -460,9 +469,9 @@ DECLARE
     v_mes date;
     v_id integer;
 BEGIN
-    v_batch := activos.sp_crear_batch(p_hasta, format('Depreciacion del %s al %s', to_char(p_desde, 'DD/MM/YYYY'),
-                                      to_char(p_hasta, 'DD/MM/YYYY')), p_tipo, p_usuario);
     FOR v_mes IN SELECT generate_series(date_trunc('month', p_desde), p_hasta, interval '1 month')::date LOOP
+        v_batch := activos.sp_crear_batch(v_mes, format('Depreciacion %s del %s al %s', to_char(v_mes, 'MM/YYYY'),
+                                          to_char(p_desde, 'DD/MM/YYYY'), to_char(p_hasta, 'DD/MM/YYYY')), p_tipo, p_usuario);
         FOR v_id IN SELECT id FROM activos.inventario
                     WHERE (p_activo IS NULL OR id = p_activo) AND estado = 'Activo' AND depreciable ORDER BY id LOOP
             PERFORM activos.sp_depreciar_activo(v_batch, v_id, v_mes, 1);

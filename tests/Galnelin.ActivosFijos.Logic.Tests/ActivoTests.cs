@@ -33,6 +33,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal(90m, meses.Rows[0]["valor"]);
             Assert.Equal(new DateTime(2026, 2, 28), meses.Rows[1]["fecha"]);
             Assert.Equal(10, meses.Rows[9]["numero"]);
+            Assert.Empty(cargado.SimularDepreciacion(1000, 0, 0, 0, Enero).Rows);
 
             Assert.True(cargado.Remove());
             Assert.False(new TipoDepreciacion(cn).Load(tipo.Id));

@@ -60,6 +60,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Activo terreno = datos.Activo(3, 1200, new DateTime(2046, 1, 10));
             baja.Estado = "Vendido";
             terreno.Depreciable = false;
+            terreno.MesesDepreciables = 0;
             foreach (Activo cambio in new[] { baja, terreno })
             {
                 cambio.OperacionSql = OperacionSql.Update;
@@ -80,18 +81,21 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var datos = new Datos(cn);
             Activo a1 = datos.Activo(1, 1200, new DateTime(2032, 1, 10));
             Activo a2 = datos.Activo(2, 2200, new DateTime(2032, 1, 10));
+            Activo a3 = datos.Activo(3, 1000, new DateTime(2032, 1, 10), 3);
             var generar = new GenerarDepreciacion(cn, "contador");
 
             generar.Execute(datos.Codigo(1), new DateTime(2032, 1, 1), new DateTime(2032, 3, 31));
             Assert.Equal(a1.Id, generar.Activo.Id);
-            DataTable lote = generar.LoadDepreciacion();
-            Assert.Equal(new[] { 100m, 100m, 100m }, Valores(lote, a1, a2));
-            Assert.Equal(new[] { 1, 2, 3 }, lote.AsEnumerable().Select(r => Convert.ToInt32(r["numero"])));
+            DataRow marzo = Assert.Single(generar.LoadDepreciacion().AsEnumerable());
+            Assert.Equal((3, 100m, "Mensual"), (Convert.ToInt32(marzo["numero"]), Convert.ToDecimal(marzo["valor"]), marzo["tipo"]));
+            Assert.Equal(new[] { 100m, 100m, 100m }, new[] { 1, 2, 3 }.SelectMany(m => Valores(generar.LoadDepreciacion(m, 2032), a1, a2)));
 
             generar.Execute(datos.Codigo(9), new DateTime(2032, 1, 1), new DateTime(2032, 4, 30));
             Assert.Null(generar.Activo);
-            Assert.Equal(new[] { 100m }, Valores(generar.LoadDepreciacion(), a1));
-            Assert.Equal(new[] { 200m, 200m, 200m, 200m }, Valores(generar.LoadDepreciacion(), a2));
+            Assert.Equal(new[] { 100m, 200m }, Valores(generar.LoadDepreciacion(), a1, a2, a3));
+            Assert.Equal(new[] { 266.67m, 266.67m, 266.66m }, new[] { 1, 2, 3 }.SelectMany(m => Valores(generar.LoadDepreciacion(m, 2032), a3)));
+            a3.Load(a3.Id);
+            Assert.Equal((800m, 200m), (a3.DepreciacionAcumuladaMeses, a3.ValorLibros));
         }
 
         [Fact]

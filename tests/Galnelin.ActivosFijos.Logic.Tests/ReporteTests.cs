@@ -145,16 +145,19 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var cn = Connect();
             var datos = new Datos(cn);
             datos.Activo(1, 1200, new DateTime(2041, 1, 10));
-            datos.Activo(2, 2200, new DateTime(2041, 1, 10));
+            Activo a2 = datos.Activo(2, 2200, new DateTime(2041, 1, 10));
+            a2.IdMoneda = 2;
+            a2.OperacionSql = OperacionSql.Update;
+            a2.Persist();
             var generar = new GenerarDepreciacion(cn, "contador");
             generar.Execute(1, 2041);
             generar.Execute(2, 2041);
 
             ReporteDepreciacionesGeneradasData.Fields = Campos("sucursal");
             DataTable dt = ReporteDepreciacionesGeneradasData.Run(cn, "i.clase_id = " + datos.Clase.Id, "2");
-            Assert.Equal(new[] { 4m, 8m, 4m, 8m }, Columna(dt, "valor"));
+            Assert.Equal(new[] { 4m, 200m, 4m, 200m }, Columna(dt, "valor"));
             Assert.Equal(new[] { 1, 1, 2, 2 }, dt.AsEnumerable().Select(r => Convert.ToInt32(r["mes"])));
-            Assert.Equal(new[] { 44m, 80m, 40m, 72m }, Columna(dt, "valor_libros_fecha"));
+            Assert.Equal(new[] { 44m, 2000m, 40m, 1800m }, Columna(dt, "valor_libros_fecha"));
             Assert.All(dt.AsEnumerable(), r => Assert.Equal(("Mensual", "Oficina central"), (r["tipo"], r["sucursal_nombre"])));
         }
 
