@@ -97,7 +97,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 this.NumeroFactura = reader.GetString(3);
                 this.NumeroCheque = reader.GetString(4);
                 this.ActivoId = reader.GetInt32(5);
-                this.CodigoBanco = reader.GetInt32(6);
+                this.CodigoBanco = reader.IsDBNull(6) ? -1 : reader.GetInt32(6);
                 this.NumeroCuenta = reader.GetString(7);
                 reader.Close();
 

@@ -82,7 +82,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 																				id,
 																				activo_id,
                                                                                 mejora_id,
-                                                                                tipo
+                                                                                tipo,
+                                                                                valor_libros,
+                                                                                depreciacion_acum
 																		FROM activos.inventario_mejoras
 																		WHERE id = {0}", Convert.ToInt32(state)), 
                                                   this.pscConnection,
@@ -95,6 +97,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				this.ActivoId = dr.GetInt32(1);
 				this.MejoraId = dr.GetInt32(2);
 				this.Tipo = dr.GetString(3);
+				this.ValorLibros = dr.GetDecimal(4);
+				this.DepreciacionAcumulada = dr.GetDecimal(5);
 				
 				dr.Close();
 				

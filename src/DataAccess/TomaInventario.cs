@@ -210,6 +210,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
         protected object InnerRemove(PgSqlConnection cn, PgSqlTransaction trans, object state)
         {
+            RemoveDetail(cn, trans);
             return new PgSqlCommand(
                 string.Format("DELETE FROM activos.toma_inventarios WHERE id = {0}", Id), cn, trans).ExecuteNonQuery() == 1;
 

@@ -177,8 +177,8 @@ namespace Galnelin.ActivosFijos.Logic.Depreciacion
             if (Meses > 0)
             {
                 // The division is not rounded, so for instance 1000 / 3 gives a repeating decimal
-                // each month. Acumulada is not subtracted here.
-                decimal valor = (Precio - Residual) / Meses;
+                // each month.
+                decimal valor = (Precio - Acumulada - Residual) / Meses;
                 DataTable dt = GetTabla();
                 for (int i = 0; i < Meses; i++)
                 {

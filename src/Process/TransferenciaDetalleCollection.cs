@@ -126,7 +126,8 @@ namespace Galnelin.ActivosFijos.Logic.Process
 									asignado_a,
 									responsable,
 									departamento_id,
-                                    contabilidad_batch_id
+                                    contabilidad_batch_id,
+                                    (SELECT i.codigo FROM activos.inventario i WHERE i.id = transferencias_detalles.activo_id) AS codigo
 						FROM activos.transferencias_detalles
 						WHERE transferencia_id = {id}", cn);
 			DataTable dt = new DataTable();
@@ -144,7 +145,8 @@ namespace Galnelin.ActivosFijos.Logic.Process
 					AsignadoA = row["asignado_a"].ToString(),
 					Responsable = row["responsable"].ToString(),
 					IdDepartamento = Convert.ToInt32(row["departamento_id"]),
-                    BatchId = Convert.ToInt32(row["contabilidad_batch_id"])
+                    BatchId = Convert.ToInt32(row["contabilidad_batch_id"]),
+                    Codigo = row["codigo"].ToString()
 				};
 
 				Add(val);

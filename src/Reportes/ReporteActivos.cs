@@ -45,6 +45,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
         {
             _moneda = "1";
             Fields = new List<ReportField>();
+            _valores = "Libros";
 
             TransactionReturner runner = new TransactionReturner();
             return runner.Run(cn, where, new TransactionReturner.RunTransaction(InnerGetAll)) as DataTable;
@@ -71,14 +72,14 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
 								                i.asignado_a,
 								                i.responsable,
 								                case when '{valor}' = 'Libros' then
-                                                    activos.sp_cambio(i.moneda_id, '1', i.valor_libros)
+                                                    activos.sp_cambio(i.moneda_id, '{moneda}', i.valor_libros)
                                                 when '{valor}' = 'Mercado' then
-                                                    activos.sp_cambio(i.moneda_id, '1', i.valor_mercado)
+                                                    activos.sp_cambio(i.moneda_id, '{moneda}', i.valor_mercado)
                                                 else
                                                     case when i.valor_libros > i.valor_mercado then
-                                                        activos.sp_cambio(i.moneda_id, '1', i.valor_libros)
+                                                        activos.sp_cambio(i.moneda_id, '{moneda}', i.valor_libros)
                                                     else
-                                                        activos.sp_cambio(i.moneda_id, '1', i.valor_mercado)
+                                                        activos.sp_cambio(i.moneda_id, '{moneda}', i.valor_mercado)
                                                     end
                                                 end as valor_libros,
 								                activos.sp_cambio(i.moneda_id, '{moneda}', i.depreciacion_acum_anios) as depreciacion_acum_anios,

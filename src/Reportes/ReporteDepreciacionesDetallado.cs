@@ -20,6 +20,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
         public static DataTable GetData(PgSqlConnection cn, string where)
         {
             _where = where;
+            _moneda = "1";
 
             TransactionReturner runner = new TransactionReturner();
             var output = runner.Run(cn, null, new TransactionReturner.RunTransaction(InnerGetData));

@@ -124,6 +124,12 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal(("R-2", 1500.00m, "Banco de Prueba"), (fila["numero_factura"], fila["monto"], fila["bancodescripcion"]));
             Assert.True(cargada.Remove());
             Assert.False(new ActivoCompra(cn).Load(compra.Id));
+
+            compra.CodigoBanco = -1;
+            compra.OperacionSql = OperacionSql.ADD;
+            Assert.True(compra.Persist());
+            Assert.True(cargada.Load(compra.Id));
+            Assert.Equal(-1, cargada.CodigoBanco);
         }
 
         [Fact]
@@ -158,7 +164,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var datos = new Datos(cn);
             Activo activo = datos.Activo(1, 1200, Enero);
             Activo mejora = datos.Activo(2, 400, Enero);
-            var registro = new ActivoMejora(cn) { ActivoId = activo.Id, MejoraId = mejora.Id, Tipo = "Vida Util", ValorLibros = 400, OperacionSql = OperacionSql.Insert };
+            var registro = new ActivoMejora(cn) { ActivoId = activo.Id, MejoraId = mejora.Id, Tipo = "Vida Util", ValorLibros = 400, DepreciacionAcumulada = 300, OperacionSql = OperacionSql.Insert };
             Assert.True(registro.Persist());
             var cargada = new ActivoMejora(cn);
             Assert.True(cargada.Load(registro.Id));
@@ -166,6 +172,8 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             cargada.Tipo = "Ambos";
             cargada.OperacionSql = OperacionSql.Update;
             Assert.True(cargada.Persist());
+            Assert.True(cargada.Load(registro.Id));
+            Assert.Equal((400m, 300m), (cargada.ValorLibros, cargada.DepreciacionAcumulada));
             DataRow fila = Assert.Single(ActivoMejora.GetAll(cn, "im.activo_id = " + activo.Id).AsEnumerable());
             Assert.Equal(("Ambos", datos.Codigo(2)), (fila["tipo"], fila["codigo"]));
             Assert.True(cargada.Remove());
@@ -240,6 +248,8 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.All(guardada.AsEnumerable(), r => Assert.Equal(100m, r["valor"]));
             Assert.Equal(Enumerable.Range(1, 10), guardada.AsEnumerable().Select(r => Convert.ToInt32(r["numero"])));
 
+            lineal.Acumulada = 100;
+            Assert.Equal(90m, lineal.Calcular().Rows[0]["Valor"]);
             lineal.Meses = 0;
             Assert.Null(lineal.Calcular());
         }

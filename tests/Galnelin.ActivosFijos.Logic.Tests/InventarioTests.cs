@@ -56,6 +56,9 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             DataRow fila = Assert.Single(TomaInventario.GetAll(cn, "t.id = " + toma.Id).AsEnumerable());
             Assert.Equal(("Administracion", "Oficina central", datos.Ubicacion.Nombre, datos.Clase.Nombre, "Ana Maria Lopez Diaz"),
                 (fila["departamento"], fila["sucursal_nombre"], fila["ubicacion"], fila["clase"], fila["nombre_responsable"]));
+
+            Assert.True(cargada.Remove());
+            Assert.False(new TomaInventarioDetalle(cn).Load(linea.Id));
         }
     }
 }

@@ -120,7 +120,6 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var coleccion = new TransferenciaDetalleCollection();
             Assert.True(coleccion.Load(cn, null, salida.Id));
             Assert.Equal((a1.Id, 0), (coleccion[0].IdActivo, coleccion[0].BatchId));
-            coleccion[0].Codigo = datos.Codigo(1);
             Assert.Same(coleccion[0], coleccion.FindByActivoCode(datos.Codigo(1)));
             Assert.Null(coleccion.FindByActivoCode(datos.Codigo(2)));
 

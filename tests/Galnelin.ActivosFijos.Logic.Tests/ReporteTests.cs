@@ -54,16 +54,16 @@ namespace Galnelin.ActivosFijos.Logic.Tests
 
             DataTable libros = ReporteActivos.GetAll(cn, where, "2", campos, "Libros");
             Assert.Equal(new[] { 100m, 40m }, Columna(libros, "valor_adquisicion"));
-            Assert.Equal(new[] { 2500m, 1000m }, Columna(libros, "valor_libros"));
+            Assert.Equal(new[] { 100m, 40m }, Columna(libros, "valor_libros"));
             Assert.Equal(("Tegucigalpa", "Honduras", "Administracion", "Oficina central"),
                 (libros.Rows[0]["ciudad_nombre"], libros.Rows[0]["pais"], libros.Rows[0]["departamento_nombre"], libros.Rows[0]["sucursal_nombre"]));
-            Assert.Equal(new[] { 1250m, 3000m }, Columna(ReporteActivos.GetAll(cn, where, "2", campos, "Mercado"), "valor_libros"));
-            Assert.Equal(new[] { 2500m, 3000m }, Columna(ReporteActivos.GetAll(cn, where, "2", campos, "Mayor"), "valor_libros"));
+            Assert.Equal(new[] { 50m, 120m }, Columna(ReporteActivos.GetAll(cn, where, "2", campos, "Mercado"), "valor_libros"));
+            Assert.Equal(new[] { 100m, 120m }, Columna(ReporteActivos.GetAll(cn, where, "2", campos, "Mayor"), "valor_libros"));
 
             ReporteActivos.Limite = new ReportField { Field = "limite", Cuenta = 1 };
             try
             {
-                Assert.Single(ReporteActivos.GetAll(cn, where, "1", campos, "Libros").Rows);
+                Assert.Single(ReporteActivos.GetAll(cn, where, "1", campos, "Mercado").Rows);
             }
             finally
             {
@@ -72,6 +72,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
 
             DataTable simple = ReporteActivos.GetAll(cn, where);
             Assert.Equal(new[] { 2500m, 1000m }, Columna(simple, "valor_adquisicion"));
+            Assert.Equal(new[] { 2500m, 1000m }, Columna(simple, "valor_libros"));
             Assert.False(simple.Columns.Contains("ciudad_nombre"));
         }
 
@@ -115,6 +116,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal(new[] { 1100m - parte, 1100m }, Columna(dt, "valor_libros").Select(v => Math.Round(v, 2)));
             Assert.Equal("Administracion", dt.Rows[0]["departamento_nombre"]);
             Assert.Equal(new[] { 4m, 4m }, Columna(ReporteDepreciacionesDetallado.GetData(cn, "i.clase_id = " + datos.Clase.Id, "2"), "depreciacion_acum_meses"));
+            Assert.Equal(new[] { 100m, 100m }, Columna(ReporteDepreciacionesDetallado.GetData(cn, "i.clase_id = " + datos.Clase.Id), "depreciacion_acum_meses"));
         }
 
         [Fact]
@@ -131,12 +133,12 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             string where = "i.clase_id = " + datos.Clase.Id;
 
             ReporteDepreciacionesResumido.Fields = Campos("departamento");
-            DataTable porDepartamento = ReporteDepreciacionesResumido.GetData(cn, where, "1");
+            DataTable porDepartamento = ReporteDepreciacionesResumido.GetData(cn, where, "2");
             Assert.Equal(new object[] { "Administracion", "Contabilidad" }, porDepartamento.AsEnumerable().Select(r => r["departamento_nombre"]));
-            Assert.Equal(new[] { 3400m, 1200m }, Columna(porDepartamento, "valor_adquisicion"));
+            Assert.Equal(new[] { 136m, 48m }, Columna(porDepartamento, "valor_adquisicion"));
 
             ReporteDepreciacionesResumido.Fields = Campos();
-            Assert.Equal(new[] { 4600m }, Columna(ReporteDepreciacionesResumido.GetData(cn, where, "1"), "valor_adquisicion"));
+            Assert.Equal(new[] { 4600m }, Columna(ReporteDepreciacionesResumido.GetData(cn, where), "valor_adquisicion"));
         }
 
         [Fact]
