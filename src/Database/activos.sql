@@ -396,12 +396,13 @@ BEGIN
         RETURN 0;
     END IF;
     SELECT * INTO v_activo FROM activos.inventario WHERE id = p_activo FOR UPDATE;
-    v_monto := round(v_estimada.valor * p_factor, 2)
-        - activos.sp_cambio(1, v_activo.moneda_id, (SELECT COALESCE(sum(valor), 0) FROM activos.depreciaciones
-                                                    WHERE activo_id = p_activo AND numero = v_estimada.numero));
     IF p_factor = 1 AND v_estimada.numero = (SELECT max(numero) FROM activos.depreciaciones_estimadas
                                              WHERE token_id = v_estimada.token_id) THEN
         v_monto := v_activo.valor_libros - v_activo.valor_residual;
+    ELSE
+        v_monto := round(v_estimada.valor * p_factor, 2)
+            - activos.sp_cambio(1, v_activo.moneda_id, (SELECT COALESCE(sum(valor), 0) FROM activos.depreciaciones
+                                                        WHERE activo_id = p_activo AND numero = v_estimada.numero));
     END IF;
     IF v_monto <= 0 THEN
         RETURN 0;
