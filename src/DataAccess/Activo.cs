@@ -151,7 +151,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				Id = dr.GetInt32(0);		
 				IdModelo = dr.GetInt32(1);
                 IdProveedor = dr.GetString(2);
-				IdUbicacion = dr.GetInt32(3);
+				IdUbicacion = dr.IsDBNull(3) ? -1 : dr.GetInt32(3);
 				Codigo = dr.GetString(4);
 				Descripcion = dr.GetString(5);
 				Serie = dr.GetString(6);
@@ -169,7 +169,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 DepreciacionAcumuladaMeses = dr.GetDecimal(18);
 				IdMoneda = dr.GetInt32(19);
 				Estado = dr.GetString(20);
-				IdDepartamento = dr.GetInt32(21);
+				IdDepartamento = dr.IsDBNull(21) ? -1 : dr.GetInt32(21);
                 FechaIngresoSistema = dr.GetDateTime(22);
 				TasaDepreciacion = dr.GetDecimal(23);
                 ClaseId = dr.GetInt32(24);
@@ -182,8 +182,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				dr.Close();
 				return true;
 			}
-			else
-				return false;
+			dr.Close();
+			return false;
 		}
 
 		public override bool Persist()
@@ -242,7 +242,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 												'{4}',
 												'{5}',
 												'{6}',
-												to_timestamp('{7}', 'YYYY/MM/DD HH:MI'),
+												to_timestamp('{7}', 'YYYY/MM/DD HH24:MI'),
 												{8},
 												{9},
 												{10},
@@ -276,7 +276,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 									codigo = '{4}',
 									descripcion = '{5}',
 									serie = '{6}',
-									fecha_ingreso = to_timestamp('{7}', 'YYYY/MM/DD HH:MI'),
+									fecha_ingreso = to_timestamp('{7}', 'YYYY/MM/DD HH24:MI'),
 									valor_adquisicion = {8},
 									meses_depreciacion = {9},
 									valor_residual = {10},
@@ -302,8 +302,6 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 					break;
 			}
 
-			Descripcion = Descripcion.Replace("'", "''");
-
 			// Formateo el SQL Correspondiente
 			sql = string.Format(sql,
 				Id,
@@ -311,9 +309,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				EscaparTexto(IdProveedor),
                 IdUbicacion != -1 ? IdUbicacion.ToString() : "null",
 				EscaparTexto(Codigo),
-				Descripcion,
+				EscaparTexto(Descripcion),
 				EscaparTexto(Serie),
-				FechaIngreso.ToString("yyyy/MM/dd hh:mm"),
+				FechaIngreso.ToString("yyyy/MM/dd HH:mm"),
 				ValorAdquisicion,
 				MesesDepreciables,
 				ValorResidual,
@@ -544,12 +542,14 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
             PgSqlCommand cmd = new PgSqlCommand(sql, cn, trans);
             PgSqlDataReader dr = cmd.ExecuteReader();
 
+            string codigo = "";
             if(dr.Read())
             {
-                return dr.GetString(0);
+                codigo = dr.GetString(0);
             }
+            dr.Close();
 
-            return "";
+            return codigo;
         }
 
         public static int MesesPorDepreciar(PgSqlConnection cn, int activoId, DateTime fechaInicio)

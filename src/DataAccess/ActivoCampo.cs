@@ -98,8 +98,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 this.cBackup = this.Clone();
                 return true;
             }
-            else
-                return false;
+            reader.Close();
+            return false;
         }
 
         public override bool Persist()
@@ -212,7 +212,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
             return iRowsAffected == 1;
         }
 
-        private static int _activoId = 0;
+        [ThreadStatic]
+        private static int _activoId;
 
         public static DataTable GetAll(
             PgSqlConnection cn,
@@ -278,7 +279,12 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
         public override void Reset()
         {
+            if (this.cBackup == null)
+                return;
             this.Id = this.cBackup.Id;
+            this.ActivoId = this.cBackup.ActivoId;
+            this.CampoId = this.cBackup.CampoId;
+            this.Valor = this.cBackup.Valor;
         }
 
         #endregion

@@ -109,6 +109,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 this.CuentaDepreciacionAcumulada = reader.GetString(5);
                 reader.Close();
 
+                this.SubClases = new List<ActivoSubClase>();
                 DataTable dtSubclases =
                     ActivoSubClase.GetAll(cn, string.Format("clase_id = {0}", this.Id));
 
@@ -130,8 +131,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 this.cBackup = this.Clone();
                 return true;
             }
-            else
-                return false;
+            reader.Close();
+            return false;
         }
 
         public override bool Persist()
@@ -331,8 +332,14 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
         public override void Reset()
         {
+            if (this.cBackup == null)
+                return;
             this.Id = this.cBackup.Id;
             this.Nombre = this.cBackup.Nombre;
+            this.Codigo = this.cBackup.Codigo;
+            this.CuentaActivo = this.cBackup.CuentaActivo;
+            this.CuentaDepreciacion = this.cBackup.CuentaDepreciacion;
+            this.CuentaDepreciacionAcumulada = this.cBackup.CuentaDepreciacionAcumulada;
         }
 
         public void RemoveDetail()

@@ -102,8 +102,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 this.cBackup = this.Clone();
                 return true;
             }
-            else
-                return false;
+            reader.Close();
+            return false;
         }
 
         public override bool Persist()
@@ -276,8 +276,13 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
         public override void Reset()
         {
+            if (this.cBackup == null)
+                return;
             this.Id = this.cBackup.Id;
             this.Nombre = this.cBackup.Nombre;
+            this.Descripcion = this.cBackup.Descripcion;
+            this.ClaseId = this.cBackup.ClaseId;
+            this.Requerido = this.cBackup.Requerido;
         }
 
         #endregion

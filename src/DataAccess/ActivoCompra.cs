@@ -104,8 +104,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 this.cBackup = this.Clone();
                 return true;
             }
-            else
-                return false;
+            reader.Close();
+            return false;
         }
 
         public override bool Persist()

@@ -107,6 +107,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			}
 			else
 			{
+				dr.Close();
 				return false;
 			}
 		}

@@ -128,6 +128,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			}
 			else
 			{
+				dr.Close();
 				return false;
 			}
 		}
@@ -280,9 +281,12 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
         /// </summary>
         public override void Reset()
         {
+			if (cBackup == null)
+				return;
 			this.id = cBackup.Id;
 			this.nombre = cBackup.Nombre;
 			this.ClaseId = cBackup.ClaseId;
+			this.Codigo = cBackup.Codigo;
         }
         #endregion
     }

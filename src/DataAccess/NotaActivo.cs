@@ -136,6 +136,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				reader.Close();
 				return true;
 			}
+			reader.Close();
 			return false;
 		}
 
@@ -235,9 +236,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			return Clases.Activos_Fijos;
 		}
 
-		public new Categoria Clone()
+		public new NotaActivo Clone()
 		{
-			return (Categoria)this.MemberwiseClone();
+			return (NotaActivo)this.MemberwiseClone();
 		}
 
 		/// <summary>

@@ -101,6 +101,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				reader.Close();
 				return true;
 			}
+			reader.Close();
 			return false;
 		}
 
@@ -194,9 +195,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			return Clases.Activos_Fijos;
 		}
 
-		public new Marca Clone()
+		public new TipoActivo Clone()
 		{
-			return (Marca)this.MemberwiseClone();
+			return (TipoActivo)this.MemberwiseClone();
 		}
 
 		/// <summary>

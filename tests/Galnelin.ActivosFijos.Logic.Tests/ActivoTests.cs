@@ -67,7 +67,9 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal((2500m, "Activo", "001"), (porId.ValorLibros, porId.Estado, porId.Sucursal));
 
             porId.Descripcion = "Laptop d'oficina";
+            porId.IdUbicacion = -1;
             porId.OperacionSql = OperacionSql.Update;
+            Assert.True(porId.Persist());
             Assert.True(porId.Persist());
             DataRow fila = Assert.Single(Activo.GetAll(cn, "i.id = " + activo.Id, "2", null).AsEnumerable());
             Assert.Equal("Laptop d'oficina", fila["descripcion"]);
@@ -77,7 +79,9 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal("002", Activo.CodigoSiguiente(cn, datos.Clase, datos.SubClase));
             Assert.Equal(7, Activo.MesesPorDepreciar(cn, activo.Id, new DateTime(2026, 4, 1)));
             Activo.ChangeCode(cn, activo.Id.ToString(), datos.Codigo(5), datos.Clase.Codigo, datos.SubClase.Codigo);
-            Assert.True(new Activo(cn).Load(datos.Codigo(5)));
+            var cambiado = new Activo(cn);
+            Assert.True(cambiado.Load(datos.Codigo(5)));
+            Assert.Equal((-1, "Laptop d'oficina"), (cambiado.IdUbicacion, cambiado.Descripcion));
             Assert.Equal("006", Activo.CodigoSiguiente(cn, datos.Clase, datos.SubClase));
 
             Assert.True(porId.Remove());
@@ -149,6 +153,10 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.True(campo.Persist());
             var cargado = new ActivoCampo(cn);
             Assert.True(cargado.Load(campo.Id));
+            cargado.Valor = "XL";
+            cargado.Reset();
+            new ActivoCampo(cn).Reset();
+            Assert.Equal("M", cargado.Valor);
             cargado.Valor = "L";
             cargado.OperacionSql = OperacionSql.EDIT;
             Assert.True(cargado.Persist());
@@ -190,6 +198,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var cargada = new NotaActivo(cn);
             Assert.True(cargada.Load(nota.Id));
             Assert.Equal((activo.Id, "Revisado por O'Neil", nota.Fecha), (cargada.IdActivo, cargada.Nota, cargada.Fecha));
+            Assert.Equal(nota.Id, cargada.Clone().Id);
             Assert.Single(NotaActivo.GetAll(cn, "activo_id = " + activo.Id).Rows);
             Assert.True(cargada.Remove());
             Assert.False(new NotaActivo(cn).Load(nota.Id));

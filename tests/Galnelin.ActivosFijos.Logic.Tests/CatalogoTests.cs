@@ -59,15 +59,28 @@ namespace Galnelin.ActivosFijos.Logic.Tests
 
             ActivoClase cargada = ActivoClase.GetByCode(cn, codigo);
             Assert.Equal(clase.Id, cargada.Id);
-            Assert.Equal("1201", cargada.CuentaDepreciacionAcumulada);
+            cargada.Codigo = "X";
+            cargada.CuentaDepreciacionAcumulada = "9999";
+            cargada.Reset();
+            new ActivoClase(cn).Reset();
+            Assert.Equal((codigo, "1201"), (cargada.Codigo, cargada.CuentaDepreciacionAcumulada));
+            Assert.True(cargada.Load(clase.Id));
             Assert.Equal(new[] { "01", "02" }, cargada.SubClases.Select(s => s.Codigo));
-            Assert.Equal("Servidores", ActivoSubClase.GetByCode(cn, cargada, "02").Nombre);
+            ActivoSubClase servidores = ActivoSubClase.GetByCode(cn, cargada, "02");
+            Assert.Equal("Servidores", servidores.Nombre);
+            servidores.Codigo = "99";
+            servidores.Reset();
+            Assert.Equal("02", servidores.Codigo);
             Assert.Null(ActivoClase.GetByCode(cn, Unique("C")));
 
             DataRow campoRow = Assert.Single(ActivoClaseCampo.GetAll(cn, "clase_id = " + clase.Id).AsEnumerable());
             var campo = new ActivoClaseCampo(cn);
             Assert.True(campo.Load(Convert.ToInt32(campoRow["id"])));
             Assert.True(campo.Requerido);
+            campo.Descripcion = "x";
+            campo.Requerido = false;
+            campo.Reset();
+            Assert.Equal(("CPU", true), (campo.Descripcion, campo.Requerido));
             campo.Descripcion = "Modelo de CPU";
             campo.OperacionSql = OperacionSql.EDIT;
             Assert.True(campo.Persist());
@@ -159,6 +172,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var cargado = new TipoActivo(cn);
             Assert.True(cargado.Load(tipo.Id));
             Assert.Equal(tipo.Nombre, cargado.Nombre);
+            Assert.Equal(tipo.Nombre, cargado.Clone().Nombre);
             Assert.Single(TipoActivo.GetAll(cn, "id = " + tipo.Id).Rows);
             Assert.True(cargado.Remove());
             Assert.False(new TipoActivo(cn).Load(tipo.Id));
