@@ -97,6 +97,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			}
 			else
 			{
+				dr.Close();
 				return false;
 			}
 		}

@@ -90,6 +90,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			}
 			else
 			{
+				dr.Close();
 				return false;
 			}            
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Devart.Data.PostgreSql;
 
 using Galnelin.ActivosFijos.Logic.Base;
@@ -82,6 +83,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				return true;
 			}
 
+			dr.Close();
 			return false;
 		}
 
@@ -101,18 +103,18 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
 			switch (osOperacionSql)			{
 				case Galnelin.Core.Tools.OperacionSql.Insertar:
-					sCommand = "INSERT INTO activos.depreciaciones_estimadas (id, fecha, activo_id, valor, numero) VALUES ({0}, to_timestamp('{1}', 'YYYY/MM/DD HH:MI'), {2}, {3}, {4})";
+					sCommand = "INSERT INTO activos.depreciaciones_estimadas (id, fecha, activo_id, valor, numero) VALUES ({0}, to_timestamp('{1}', 'YYYY/MM/DD HH24:MI'), {2}, {3}, {4})";
 					id = GetNextId("activos.depreciacion_estimada_id");
 					break;
 				case Galnelin.Core.Tools.OperacionSql.Actualizar:
-					sCommand = "UPDATE activos.depreciaciones_estimadas SET fecha =  to_timestamp('{1}', 'YYYY/MM/DD HH:MI'), activo_id = {2}, valor = {3}, numero = {4} WHERE id = {0}";
+					sCommand = "UPDATE activos.depreciaciones_estimadas SET fecha =  to_timestamp('{1}', 'YYYY/MM/DD HH24:MI'), activo_id = {2}, valor = {3}, numero = {4} WHERE id = {0}";
 					break;
 			}
 
 
-			sCommand = string.Format(sCommand, 
+			sCommand = string.Format(CultureInfo.InvariantCulture, sCommand, 
 											id,
-											fecha.ToString("yyyy/MM/dd hh:mm"),
+											fecha.ToString("yyyy/MM/dd HH:mm"),
 											idActivo,
 											valor,
 											numero);
@@ -140,7 +142,8 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			return (actualizados == 1);
 		}
 
-		private static int Id_Activo = -1;
+		[ThreadStatic]
+		private static int Id_Activo;
 		public bool ProcessTable(DataTable table, int id_activo)
 		{
 			Id_Activo = id_activo;
@@ -203,7 +206,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
 
 		public override Galnelin.Core.Tools.Clases getType()	{			return Core.Tools.Clases.Activo;		}
-		public new Categoria Clone()	{			return (Categoria)MemberwiseClone();		}
+		public new DepreciacionEstimada Clone()	{			return (DepreciacionEstimada)MemberwiseClone();		}
 		public override void Reset() {}
 	}
 }

@@ -59,6 +59,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				return true;
 			}
 
+			dr.Close();
 			return false;
 		}
 

@@ -56,6 +56,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				return true;
 			}
 
+			dr.Close();
 			return false;
 		}
 

@@ -58,6 +58,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				return true;
 			}
 
+			dr.Close();
 			return false;
 		}
 
@@ -142,7 +143,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 		#endregion Estaticos
 
 		public override Galnelin.Core.Tools.Clases getType()	{			return Core.Tools.Clases.Activo;		}
-		public new Marca Clone()	{			return (Marca)MemberwiseClone();		}
+		public new Modelo Clone()	{			return (Modelo)MemberwiseClone();		}
 
 		public override void Reset() {}		
 	}

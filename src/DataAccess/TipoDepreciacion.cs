@@ -1,5 +1,6 @@
 using System;
 using System.Data;
+using System.Globalization;
 using Devart.Data.PostgreSql;
 
 using Galnelin.Core;
@@ -79,6 +80,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 				reader.Close();
 				return true;
 			}
+			reader.Close();
 			return false;
 		}
 
@@ -189,7 +191,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
         /// </summary>
         private Object InnerSimularDepreciacion(PgSqlConnection cn, PgSqlTransaction trans, Object state)
         {
-            PgSqlDataAdapter adapter = new PgSqlDataAdapter(String.Format(@"SELECT * FROM activos.{0}({1}, {2}, {3}, {4}, '{5}')",
+            PgSqlDataAdapter adapter = new PgSqlDataAdapter(String.Format(CultureInfo.InvariantCulture, @"SELECT * FROM activos.{0}({1}, {2}, {3}, {4}, '{5}')",
                 QuoteIdentifier(this.StoredProcedure),
                 Convert.ToDecimal((state as System.Collections.ArrayList)[0]), 
                 Convert.ToInt32((state as System.Collections.ArrayList)[1]),
@@ -217,7 +219,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
         /// </summary>
         public Object InnerCalcularDepreciacion(PgSqlConnection cn, PgSqlTransaction trans, Object state)
         {
-            PgSqlDataAdapter adapter = new PgSqlDataAdapter(String.Format(@"SELECT * FROM activos.{0}({1}, {2}, {3}, {4}, {5}, '{6}')",
+            PgSqlDataAdapter adapter = new PgSqlDataAdapter(String.Format(CultureInfo.InvariantCulture, @"SELECT * FROM activos.{0}({1}, {2}, {3}, {4}, {5}, '{6}')",
                 QuoteIdentifier(this.StoredProcedure),
                 (state as System.Collections.ArrayList)[0],
                 (state as System.Collections.ArrayList)[1],

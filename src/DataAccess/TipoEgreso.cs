@@ -58,6 +58,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 dr.Close();
                 return true;
             }
+            dr.Close();
             return false;
         }
         
@@ -141,9 +142,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
         {
             return Clases.Ubicacion;
         }
-        public Ubicacion Clone()
+        public TipoEgreso Clone()
         {
-            return (Ubicacion)this.MemberwiseClone();
+            return (TipoEgreso)this.MemberwiseClone();
         }
 
         public override void Reset()

@@ -82,6 +82,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 
                 return true;
             }
+            dr.Close();
             return false;
         }
 
@@ -123,7 +124,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
             if (afectados == 1)
             {
                 
-                if (Detalle == null || Detalle.Count == 0)
+                if (osOperacionSql == OperacionSql.Insert && (Detalle == null || Detalle.Count == 0))
                 {
                     CreateDetail(cn, trans);
                 }

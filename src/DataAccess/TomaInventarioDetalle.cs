@@ -65,6 +65,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 dr.Close();
                 return true;
             }
+            dr.Close();
             return false;
         }
 

@@ -89,6 +89,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
                 return true;
             }
 
+            reader.Close();
             return false;
         }
 

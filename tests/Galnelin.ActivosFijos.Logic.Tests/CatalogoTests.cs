@@ -32,6 +32,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var modelo = new Modelo(cn);
             Assert.True(modelo.Load(nombre + "-M1"));
             Assert.Equal(marca.Id, modelo.IdMarca);
+            Assert.Equal(modelo.Id, modelo.Clone().Id);
 
             cargada.Nombre = nombre + "b";
             cargada.OperacionSql = OperacionSql.Update;
@@ -190,6 +191,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var cargado = new TipoEgreso(cn);
             Assert.True(cargado.Load(tipo.Id));
             Assert.Equal(("1201", "5101", "1101"), (cargado.CuentaDebe, cargado.CuentaDebe1, cargado.CuentaHaber));
+            Assert.Equal(tipo.Id, cargado.Clone().Id);
             Assert.Single(TipoEgreso.GetAll(cn, "id = " + tipo.Id).Rows);
             Assert.True(cargado.Remove());
             Assert.False(new TipoEgreso(cn).Load(tipo.Id));

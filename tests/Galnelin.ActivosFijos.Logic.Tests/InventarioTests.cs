@@ -36,6 +36,9 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var cargada = new TomaInventario(cn);
             Assert.True(cargada.Load(toma.Id));
             Assert.Equal((datos.Clase.Id, "Abierta", "E001"), (cargada.ClaseId, cargada.Estado, cargada.Responsable));
+            cargada.Observaciones = "Anual revisada";
+            cargada.OperacionSql = OperacionSql.Update;
+            Assert.True(cargada.Persist());
 
             var linea = new TomaInventarioDetalle(cn);
             Assert.True(linea.Load(toma.Detalle.Single(d => d.ActivoId == a2.Id).Id));
