@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using Devart.Data.PostgreSql;
 using Galnelin.ActivosFijos.Logic.Base;
 using Galnelin.ActivosFijos.Logic.DataAccess;
@@ -58,6 +59,7 @@ namespace Galnelin.ActivosFijos.Logic.Process
                 dr.Close();
                 return true;
             }
+            dr.Close();
             return false;
         }
 
@@ -162,7 +164,7 @@ namespace Galnelin.ActivosFijos.Logic.Process
 							{7},
 							:observaciones)";
                     Id = GetNextId("activos.egreso_id");
-                    sql = String.Format(sql, Id,
+                    sql = String.Format(CultureInfo.InvariantCulture, sql, Id,
                         Codigo,
                         Fecha.ToString("yyyy/MM/dd HH:mm"),
                         IdActivo,
@@ -182,7 +184,7 @@ namespace Galnelin.ActivosFijos.Logic.Process
 								observaciones = :observaciones
 							WHERE id = {0}";
 
-                    sql = String.Format(sql, Id,
+                    sql = String.Format(CultureInfo.InvariantCulture, sql, Id,
                         IdTipoEgreso,
                         Beneficiario,
                         PrecioVenta,

@@ -94,8 +94,8 @@ namespace Galnelin.ActivosFijos.Logic.Process
                 Detalle = TransferenciaDetalle.LoadAll(cn, Id);
                 return true;
             }
-            else
-                return false;
+            dr.Close();
+            return false;
         }
 
         public void ExecuteDepreciaciones()
@@ -189,7 +189,7 @@ namespace Galnelin.ActivosFijos.Logic.Process
 					VALUES (
 							{0},
 							:codigo,
-							to_timestamp('{1}', 'YYYY/MM/DD HH:MI'),
+							to_timestamp('{1}', 'YYYY/MM/DD HH24:MI'),
 							{2},
 							:asignado_a,
 							:responsable,
@@ -197,7 +197,7 @@ namespace Galnelin.ActivosFijos.Logic.Process
 							{4},
                             :usuario)";
                     Id = GetNextId("activos.transferencia_id");
-                    sql = string.Format(sql, Id, Fecha.ToString("yyyy/MM/dd hh:mm"),
+                    sql = string.Format(sql, Id, Fecha.ToString("yyyy/MM/dd HH:mm"),
                                     IdUbicacionDestino, Tipo, IdDepartamento);
                     cmd.Parameters.AddWithValue("codigo", Codigo ?? "");
                     cmd.Parameters.AddWithValue("asignado_a", AsignadoADestino ?? "");

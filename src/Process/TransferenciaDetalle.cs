@@ -68,8 +68,8 @@ namespace Galnelin.ActivosFijos.Logic.Process
                 dr.Close();
                 return true;
             }
-            else
-                return false;
+            dr.Close();
+            return false;
         }
 
         public override bool Execute()

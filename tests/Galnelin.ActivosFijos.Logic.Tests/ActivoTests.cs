@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Globalization;
 using System.Linq;
 using Galnelin.ActivosFijos.Logic.DataAccess;
 using Galnelin.ActivosFijos.Logic.Depreciacion;
@@ -35,16 +34,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal(new DateTime(2026, 2, 28), meses.Rows[1]["fecha"]);
             Assert.Equal(10, meses.Rows[9]["numero"]);
             Assert.Empty(cargado.SimularDepreciacion(1000, 0, 0, 0, Enero).Rows);
-            CultureInfo cultura = CultureInfo.CurrentCulture;
-            CultureInfo.CurrentCulture = new CultureInfo("es-ES");
-            try
-            {
-                Assert.Equal(90.05m, cargado.SimularDepreciacion(1200.5m, 10, 100, 200, Enero).Rows[0]["valor"]);
-            }
-            finally
-            {
-                CultureInfo.CurrentCulture = cultura;
-            }
+            EnCultura("es-ES", () => Assert.Equal(90.05m, cargado.SimularDepreciacion(1200.5m, 10, 100, 200, Enero).Rows[0]["valor"]));
 
             Assert.True(cargado.Remove());
             Assert.False(new TipoDepreciacion(cn).Load(tipo.Id));

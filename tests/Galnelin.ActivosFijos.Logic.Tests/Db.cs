@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Devart.Data.PostgreSql;
 using Xunit;
 
@@ -34,6 +35,21 @@ namespace Galnelin.ActivosFijos.Logic.Tests
         protected static string Unique(string prefix)
         {
             return prefix + Guid.NewGuid().ToString("N").Substring(0, 8);
+        }
+
+        /// <summary>Runs accion under the culture nombre, then puts the thread's culture back.</summary>
+        protected static void EnCultura(string nombre, Action accion)
+        {
+            CultureInfo cultura = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo(nombre);
+            try
+            {
+                accion();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = cultura;
+            }
         }
 
         public void Dispose()

@@ -39,7 +39,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var datos = new Datos(cn);
             Activo a1 = datos.Activo(1, 1200, new DateTime(2034, 1, 10));
             Activo a2 = datos.Activo(2, 2200, new DateTime(2034, 1, 10));
-            Transferencia transferencia = Transferencia(cn, datos, new DateTime(2034, 3, 15), a1, a2);
+            Transferencia transferencia = Transferencia(cn, datos, new DateTime(2034, 3, 15, 15, 30, 0), a1, a2);
             Assert.True(transferencia.Execute());
 
             var movido = new Activo(cn);
@@ -49,7 +49,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
 
             var cargada = new Transferencia(cn, "operador");
             Assert.True(cargada.Load(transferencia.Id));
-            Assert.Equal((transferencia.Codigo, 2, false), (cargada.Codigo, cargada.Detalle.Count, cargada.Aprobada));
+            Assert.Equal((transferencia.Codigo, 2, false, transferencia.Fecha), (cargada.Codigo, cargada.Detalle.Count, cargada.Aprobada, cargada.Fecha));
             DataTable todas = Process.Transferencia.GetAll(cn, "tr.id = " + transferencia.Id);
             Assert.Equal(new[] { datos.Codigo(1), datos.Codigo(2) }, todas.AsEnumerable().Select(r => r["codigo_activo"]).OrderBy(c => c));
             Assert.Equal(("JUAN CARLOS PEREZ MEJIA", "ANA MARIA LOPEZ DIAZ"), (todas.Rows[0]["nombre_empleado"], todas.Rows[0]["nombre_empleado_origen"]));
@@ -145,9 +145,9 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var egreso = new Egreso(cn, "operador")
             {
                 IdActivo = activo.Id, IdTipoEgreso = tipo.Id, Codigo = Unique("EG"), Fecha = new DateTime(2036, 4, 10),
-                Beneficiario = "Comprador", PrecioVenta = 900, ValorLibros = 1200, Observaciones = "Venta"
+                Beneficiario = "Comprador", PrecioVenta = 900.5m, ValorLibros = 1200, Observaciones = "Venta"
             };
-            Assert.True(egreso.Execute());
+            EnCultura("es-ES", () => Assert.True(egreso.Execute()));
             Assert.Contains("egreso", Assert.Single(NotaActivo.GetAll(cn, "activo_id = " + activo.Id).AsEnumerable())["nota"].ToString());
 
             egreso.GenerarDepreciacion(cn, null);
@@ -161,7 +161,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.Equal(tipo.Nombre, baja.Estado);
             var cargado = new Egreso(cn, "operador");
             Assert.True(cargado.Load(egreso.Id));
-            Assert.Equal((partida, egreso.Codigo, 900m), (cargado.Partida, cargado.Codigo, cargado.PrecioVenta));
+            Assert.Equal((partida, egreso.Codigo, 900.5m), (cargado.Partida, cargado.Codigo, cargado.PrecioVenta));
             DataRow fila = Assert.Single(Egreso.GetAll(cn, "e.id = " + egreso.Id).AsEnumerable());
             Assert.Equal((tipo.Nombre, 1166.67m), (fila["tipo_egreso"], fila["valor_libros"]));
 
