@@ -591,6 +591,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
             return valor == null ? null : valor.Replace("'", "''");
         }
 
-        private static string _moneda = "1";
+        [ThreadStatic]
+        private static string _moneda;
     }
 }

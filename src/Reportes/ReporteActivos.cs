@@ -12,12 +12,15 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
     /// </summary>
     public class ReporteActivos
     {
-        private static string _moneda = "1";
-        private static string _valores = "Libros";
+        [ThreadStatic]
+        private static string _moneda;
+        [ThreadStatic]
+        private static string _valores;
 
         /// <summary>
         /// Lista de campos a extraer
         /// </summary>
+        [field: ThreadStatic]
         private static List<ReportField> Fields { get; set; }
 
         public static ReportField Limite { get; set; }

@@ -7,6 +7,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
 
     public class ReporteContableActivos
     {
+        [ThreadStatic]
         private static string _moneda;
 
         public static DataTable GetData(PgSqlConnection cn, string where, string moneda)

@@ -12,7 +12,9 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
     /// </summary>
     public class ReporteDepreciacionesResumido
     {
-        private static string _moneda = "1";
+        [ThreadStatic]
+        private static string _moneda;
+        [ThreadStatic]
         private static string _where;
 
         public static List<ReportField> Fields { get; set; }

@@ -7,6 +7,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
 {
     public class ReporteEgresosListado
     {
+        [ThreadStatic]
         private static String moneda;
         public static DataTable GetData(PgSqlConnection cn, String where, String _moneda)
         {

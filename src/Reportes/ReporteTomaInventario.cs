@@ -52,7 +52,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
                     ma.nombre as marca_activo,
                     u2.nombre as ubicacion_activo,
                     te.descripcion as descripcion_estado,
-                    t.responsable || ' - ' || e.primernombre || ' ' || e.segundonombre || ' ' || e.primerapellido || ' ' || e.segundoapellido as nombre_responsable,
+                    t.responsable || ' - ' || concat_ws(' ', e.primernombre, e.segundonombre, e.primerapellido, e.segundoapellido) as nombre_responsable,
                     td.encontrado_con_handheld
                 from
                        activos.toma_inventarios t left outer join

@@ -7,7 +7,9 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
 {
     public class ReporteTomaInventarioDiferencias
     {
+        [ThreadStatic]
         private static String moneda;
+        [ThreadStatic]
         private static bool encontrados;
         public static DataTable GetData(PgSqlConnection cn, int idTomaInventario, String _moneda, bool _encontrados)
         {
@@ -59,7 +61,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
                        activos.clases c on (t.clase_id = c.id) left outer join
                        public.localidades l on (t.sucursal = l.sucursal)
                     where
-                       {2}
+                       ({2})
                        {0}
                     order by codigo", state.ToString() != "" ? " AND " + state : "", (moneda ?? "").Replace("'", "''"), encontrados ? "td.encontrado = true" : "td.encontrado is null or td.encontrado = false"), cn);
             var dtReturn = new DataTable();

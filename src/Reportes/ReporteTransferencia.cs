@@ -7,6 +7,7 @@ namespace Galnelin.ActivosFijos.Logic.Reportes
 {
     public class ReporteTransferencia
     {
+        [ThreadStatic]
         private static String _moneda;
         public static DataTable GetData(PgSqlConnection cn, int idTransferencia, String moneda)
         {

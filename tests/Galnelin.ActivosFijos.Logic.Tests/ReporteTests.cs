@@ -191,6 +191,11 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             DataTable dt = ReporteTomaInventario.GetData(cn, toma.Id);
             Assert.Equal(new[] { datos.Codigo(2), datos.Codigo(1) }, dt.AsEnumerable().Select(r => r["codigo_activo"]));
             Assert.Equal("E001 - Ana Maria Lopez Diaz", dt.Rows[0]["nombre_responsable"]);
+            TomaInventario sinEmpleado = InventarioTests.Toma(datos);
+            sinEmpleado.Responsable = "E999";
+            sinEmpleado.OperacionSql = OperacionSql.Update;
+            sinEmpleado.Persist();
+            Assert.Equal("E999 - ", ReporteTomaInventario.GetData(cn, sinEmpleado.Id).Rows[0]["nombre_responsable"]);
 
             DataRow encontrado = Assert.Single(ReporteTomaInventarioDiferencias.GetData(cn, toma.Id, "1", true).AsEnumerable());
             Assert.Equal((datos.Codigo(1), 1200m), (encontrado["codigo"], encontrado["valor_libros"]));
