@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using Galnelin.Core.Tools;
 using Devart.Data.PostgreSql;
-using Npgs = Devart.Data.PostgreSql.PgSqlException;
 
 namespace Galnelin.ActivosFijos.Logic.Base
 {
@@ -47,11 +46,7 @@ namespace Galnelin.ActivosFijos.Logic.Base
                     return retVal;
                 }
 
-                try
-                {
-                    trans.Commit();
-                }
-                catch { }
+                trans.Commit();
                 if (retVal.GetType() == typeof(bool))
                 {
                     Convert.ToBoolean(retVal);
@@ -62,12 +57,10 @@ namespace Galnelin.ActivosFijos.Logic.Base
                     return retVal;
                 }
             }
-            catch (Npgs)
+            catch
             {
-                throw;
-            }
-            catch (DataException)
-            {
+                if (trans != null)
+                    trans.Rollback();
                 throw;
             }
         }        

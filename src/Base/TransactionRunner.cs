@@ -1,7 +1,6 @@
 using System.Data;
 using Galnelin.Core.Tools;
 using Devart.Data.PostgreSql;
-using Npgs = Devart.Data.PostgreSql.PgSqlException;
 
 namespace Galnelin.ActivosFijos.Logic.Base
 {
@@ -36,12 +35,10 @@ namespace Galnelin.ActivosFijos.Logic.Base
 
                 trans.Commit();
             }
-            catch (Npgs)
+            catch
             {
-                throw;
-            }
-            catch (DataException)
-            {
+                if (trans != null)
+                    trans.Rollback();
                 throw;
             }
         }    

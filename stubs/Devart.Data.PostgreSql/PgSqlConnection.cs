@@ -1,6 +1,7 @@
 // Stand-in for Devart.Data.PostgreSql.PgSqlConnection and PgSqlTransaction (Devart's provider is not
 // served by NuGet). Hands on to Npgsql. A transaction begun while one is open runs inside it and only the
-// outermost Commit commits; a server error ends the open transaction, as PostgreSQL aborts it.
+// outermost Commit commits; a server error ends the open transaction, as PostgreSQL aborts it, and so does
+// a Rollback of any of the nested transactions.
 using System;
 using System.Data;
 using System.Data.Common;
@@ -59,6 +60,13 @@ namespace Devart.Data.PostgreSql
                 EndTransaction(true);
         }
 
+        /// <summary>Ends the transaction of that generation, if it is still open, undoing its work.</summary>
+        internal void Rollback(int transactionGeneration)
+        {
+            if (transactionGeneration == generation)
+                RollBackOpenTransaction();
+        }
+
         /// <summary>Ends the open transaction, if any, undoing its work: on a server error and on Close.</summary>
         internal void RollBackOpenTransaction()
         {
@@ -109,6 +117,12 @@ namespace Devart.Data.PostgreSql
             {
                 throw new PgSqlException(ex.Message, ex);
             }
+        }
+
+        /// <summary>Undoes the work of the outermost transaction this one runs in; nothing once it has ended.</summary>
+        public void Rollback()
+        {
+            connection.Rollback(generation);
         }
     }
 

@@ -72,6 +72,10 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             var datos = new Datos(cn);
             Transferencia transferencia = Transferencia(cn, datos, new DateTime(2034, 3, 15), new Activo(cn) { Id = -1 });
             Assert.Throws<GalnelinRecordNotFoundException>(() => transferencia.Execute());
+            Assert.Empty(Process.Transferencia.ChekIfExists(Connect(), "tr.codigo = '" + transferencia.Codigo + "'").Rows);
+            var marca = new Marca(cn) { Nombre = Unique("Marca"), OperacionSql = OperacionSql.Insert };
+            Assert.True(marca.Persist());
+            Assert.True(new Marca(Connect()).Load(marca.Id));
         }
 
         [Fact]
