@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Text;
 using Galnelin.ActivosFijos.Logic.Base;
 using Galnelin.ActivosFijos.Logic.Depreciacion;
@@ -303,7 +304,7 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
 			}
 
 			// Formateo el SQL Correspondiente
-			sql = string.Format(sql,
+			sql = string.Format(CultureInfo.InvariantCulture, sql,
 				Id,
 				IdModelo,
 				EscaparTexto(IdProveedor),
@@ -398,10 +399,9 @@ namespace Galnelin.ActivosFijos.Logic.DataAccess
             PgSqlCommand cmd = new PgSqlCommand(string.Format(@"SELECT * FROM activos.sp_insertar_partida_ingreso({0})", Id), cn, trans);
             PgSqlDataReader dr = cmd.ExecuteReader();
 
-            if (dr.Read())
-                return true;
-            else
-                return false;
+            bool generada = dr.Read();
+            dr.Close();
+            return generada;
         }
 
 		public override bool Remove()

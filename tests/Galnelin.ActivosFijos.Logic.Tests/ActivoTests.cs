@@ -69,8 +69,9 @@ namespace Galnelin.ActivosFijos.Logic.Tests
 
             porId.Descripcion = "Laptop d'oficina";
             porId.IdUbicacion = -1;
+            porId.ValorMercado = 1250.5m;
             porId.OperacionSql = OperacionSql.Update;
-            Assert.True(porId.Persist());
+            EnCultura("es-ES", () => Assert.True(porId.Persist()));
             Assert.True(porId.Persist());
             DataRow fila = Assert.Single(Activo.GetAll(cn, "i.id = " + activo.Id, "2", null).AsEnumerable());
             Assert.Equal("Laptop d'oficina", fila["descripcion"]);
@@ -82,7 +83,7 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Activo.ChangeCode(cn, activo.Id.ToString(), datos.Codigo(5), datos.Clase.Codigo, datos.SubClase.Codigo);
             var cambiado = new Activo(cn);
             Assert.True(cambiado.Load(datos.Codigo(5)));
-            Assert.Equal((-1, "Laptop d'oficina"), (cambiado.IdUbicacion, cambiado.Descripcion));
+            Assert.Equal((-1, "Laptop d'oficina", 1250.5m), (cambiado.IdUbicacion, cambiado.Descripcion, cambiado.ValorMercado));
             Assert.Equal("006", Activo.CodigoSiguiente(cn, datos.Clase, datos.SubClase));
 
             Assert.True(porId.Remove());
