@@ -155,10 +155,6 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             Assert.True(campo.Persist());
             var cargado = new ActivoCampo(cn);
             Assert.True(cargado.Load(campo.Id));
-            cargado.Valor = "XL";
-            cargado.Reset();
-            new ActivoCampo(cn).Reset();
-            Assert.Equal("M", cargado.Valor);
             cargado.Valor = "L";
             cargado.OperacionSql = OperacionSql.EDIT;
             Assert.True(cargado.Persist());

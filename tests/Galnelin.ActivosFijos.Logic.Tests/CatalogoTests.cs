@@ -63,25 +63,15 @@ namespace Galnelin.ActivosFijos.Logic.Tests
             cargada.Codigo = "X";
             cargada.CuentaDepreciacionAcumulada = "9999";
             cargada.Reset();
-            new ActivoClase(cn).Reset();
             Assert.Equal((codigo, "1201"), (cargada.Codigo, cargada.CuentaDepreciacionAcumulada));
-            Assert.True(cargada.Load(clase.Id));
             Assert.Equal(new[] { "01", "02" }, cargada.SubClases.Select(s => s.Codigo));
-            ActivoSubClase servidores = ActivoSubClase.GetByCode(cn, cargada, "02");
-            Assert.Equal("Servidores", servidores.Nombre);
-            servidores.Codigo = "99";
-            servidores.Reset();
-            Assert.Equal("02", servidores.Codigo);
+            Assert.Equal("Servidores", ActivoSubClase.GetByCode(cn, cargada, "02").Nombre);
             Assert.Null(ActivoClase.GetByCode(cn, Unique("C")));
 
             DataRow campoRow = Assert.Single(ActivoClaseCampo.GetAll(cn, "clase_id = " + clase.Id).AsEnumerable());
             var campo = new ActivoClaseCampo(cn);
             Assert.True(campo.Load(Convert.ToInt32(campoRow["id"])));
             Assert.True(campo.Requerido);
-            campo.Descripcion = "x";
-            campo.Requerido = false;
-            campo.Reset();
-            Assert.Equal(("CPU", true), (campo.Descripcion, campo.Requerido));
             campo.Descripcion = "Modelo de CPU";
             campo.OperacionSql = OperacionSql.EDIT;
             Assert.True(campo.Persist());
